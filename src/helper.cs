@@ -1,0 +1,12 @@
+using Android.App;
+using Android.Content;
+
+namespace prilerel
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    class helper
+    {
+    }
+}
