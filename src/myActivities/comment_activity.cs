@@ -176,10 +176,10 @@ namespace prilerel.myActivities
                     string value = "";
 
                     if (text[i] == '@')
-                        value = new System.Net.WebClient().DownloadString("http://tags.example/mobile/htags.php?type=user&tag=" + Uri.EscapeDataString(h));
+                        value = new System.Net.WebClient().DownloadString(repository.DownloadData.server + "mobile/htags.php?type=user&tag=" + Uri.EscapeDataString(h));
                     else if (text[i] == '#')
                     {
-                        value = new System.Net.WebClient().DownloadString("http://tags.example/mobile/htags.php?type=use&tag=" + Uri.EscapeDataString(h)) ?? "";
+                        value = new System.Net.WebClient().DownloadString(repository.DownloadData.server + "mobile/htags.php?type=use&tag=" + Uri.EscapeDataString(h)) ?? "";
                     }
                     int c = 0;
                     int l = 0;
@@ -243,7 +243,7 @@ namespace prilerel.myActivities
         {
             var message = comment_text.Text;
             comment_text.Text = "";
-            var c = new repository.comment(u.name, message, DateTime.Now, 0);
+            var c = new comment(u.name, message, DateTime.Now, 0);
             var today = (int)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
             c.comment_time = today;
             c.id = "-9";
