@@ -67,10 +67,10 @@ namespace prilerel {
                     removal = removal.Replace(" ", string.Empty);
                     string tag_name = "";
                     if (text[i] == '@') {
-                        tag_name = new System.Net.WebClient().DownloadString("http://tags.example/mobile/htags.php?type=user&tag=" + System.Uri.EscapeDataString(removal));
+                        tag_name = new System.Net.WebClient().DownloadString(repository.DownloadData.server + "mobile/htags.php?type=user&tag=" + System.Uri.EscapeDataString(removal));
                     }
                     else if (text[i] == '#') {
-                        tag_name = new System.Net.WebClient().DownloadString("http://tags.example/mobile/htags.php?type=use&tag=" + System.Uri.EscapeDataString(removal)) ?? "";
+                        tag_name = new System.Net.WebClient().DownloadString(repository.DownloadData.server + "mobile/htags.php?type=use&tag=" + System.Uri.EscapeDataString(removal)) ?? "";
                     }
                     int substr_length1 = 0, substr_length2 = 0;
                     for (int x = 0; x < found_tag.Length; x++) {

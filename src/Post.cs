@@ -19,12 +19,15 @@ namespace prilerel
 
         public string timeline_id { get; set; }
 
+        [SQLite.PrimaryKey]
         public int post_id { get; set; }
 
         public int post_likes { get; set; }
 
         public string comments { get; set; }
 
+        // sqlite-net cannot store an array, so this column is left out of the Post table.
+        [SQLite.Ignore]
         public string[] comments_array { get; set; }
 
         public string user_author { get; set; }

@@ -9,14 +9,18 @@ using Java.Lang;
 namespace prilerel
 {
     /// <summary>
-    /// To take effect, this handler must be registered on a thread, and the class must be the app's
-    /// Application.
+    /// The app's Application. OnCreate registers it as the default handler of uncaught exceptions.
     /// </summary>
+    [Application]
     public class myapplication : Application, Thread.IUncaughtExceptionHandler
     {
+        public myapplication(System.IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
+        {
+        }
         public override void OnCreate()
         {
             base.OnCreate();
+            Thread.DefaultUncaughtExceptionHandler = this;
         }
         /// <summary>
         /// Prints the stack trace and then ends the process with status 1.

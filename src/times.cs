@@ -107,11 +107,11 @@ namespace prilerel
                     // One blocking request is made per marker, even when textId is empty. The
                     // response body is used verbatim as the replacement.
                     if (text.ElementAt(i) == '@')
-                        idOrTag = new WebClient().DownloadString("http://social.example/mobile/htags.php?type=user&tag=" + Uri.EscapeDataString(textId));
+                        idOrTag = new WebClient().DownloadString(repository.DownloadData.server + "mobile/htags.php?type=user&tag=" + Uri.EscapeDataString(textId));
 
 
                     else if (text.ElementAt(i) == '#')
-                        idOrTag = new WebClient().DownloadString("http://social.example/mobile/htags.php?type=use&tag=" + Uri.EscapeDataString(textId)) ?? "";
+                        idOrTag = new WebClient().DownloadString(repository.DownloadData.server + "mobile/htags.php?type=use&tag=" + Uri.EscapeDataString(textId)) ?? "";
 
                     //get position where [ANY NAME] begins (butbefore it do not find the last ] ) and ends
                     int end = 0;

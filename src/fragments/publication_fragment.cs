@@ -165,7 +165,7 @@ namespace prilerel.fragments
                 // Split(',') on a null cooki throws before the request starts, and the click
                 // handler hides that exception.
                 var old_cokie = u.cooki.Split(',')[0];
-                var login_url = "https://social-site.example/request.php?t=login";
+                var login_url = repository.DownloadData.server + "request.php?t=login";
                 var requeststring = "login_id=" + System.Uri.EscapeDataString(u.email ?? "") + "&login_password=" + System.Uri.EscapeDataString(u.password ?? "");
                 // The button is hidden while the upload runs so the same post cannot be sent
                 // twice; both result paths restore it.

@@ -172,7 +172,7 @@ namespace prilerel.fragments
 
                 user u = new storage().getUser();
                 var old_cokie = u.cooki.Split(',')[0];
-                var login_url = "https://social-site.example/request.php?t=login";
+                var login_url = repository.DownloadData.server + "request.php?t=login";
                 var requeststring = "login_id=" + System.Uri.EscapeDataString(u.email ?? "") + "&login_password=" + System.Uri.EscapeDataString(u.password ?? "");
                 progress.Visibility = ViewStates.Visible;
                 publier.Visibility = ViewStates.Gone;

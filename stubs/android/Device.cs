@@ -164,6 +164,8 @@ namespace StandIn
         public static int Run(Assembly app, TextReader input)
         {
             App = app;
+            // The Personal folder (where the app keeps its SQLite file) is $HOME, as the app's own folder is on a phone.
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Environment.GetEnvironmentVariable("HOME"));
             AppDomain.CurrentDomain.UnhandledException += (s, e) => Crash((Exception)e.ExceptionObject);
             var types = app.GetTypes();
             var main = types.First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
