@@ -212,8 +212,17 @@ namespace Android.App
         internal Activity Host;
         internal Dialog ShownDialog;
         public View View { get; internal set; }
-        internal abstract void Attach(ViewGroup container);
+        public virtual void OnCreate(Bundle savedInstanceState) { }
+        public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
+        public virtual void OnResume() { }
         internal abstract void Deliver(int requestCode, Intent data);
+        internal void Attach(ViewGroup container)
+        {
+            OnCreate(null);
+            View = OnCreateView(LayoutInflater.From(Host), container, null);
+            if (container != null && View != null) container.AddView(View);
+            OnResume();
+        }
         public void StartActivity(Intent intent) => Device.StartActivity(intent);
         public void StartActivityForResult(Intent intent, int requestCode) => Device.StartForResult(intent, data => Deliver(requestCode, data));
 
@@ -235,17 +244,7 @@ namespace Android.App
     public class Fragment : FragmentCore
     {
         public Activity Activity => Host;
-        public virtual void OnCreate(Bundle savedInstanceState) { }
-        public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
-        public virtual void OnResume() { }
         public virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
-        internal override void Attach(ViewGroup container)
-        {
-            OnCreate(null);
-            View = OnCreateView(LayoutInflater.From(Host), container, null);
-            if (container != null && View != null) container.AddView(View);
-            OnResume();
-        }
         internal override void Deliver(int requestCode, Intent data) => OnActivityResult(requestCode, Result.Ok, data);
     }
 

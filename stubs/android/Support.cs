@@ -12,8 +12,6 @@ using StandIn;
 
 namespace Android.Support.V4.App
 {
-    using View = Android.Views.View;
-
     public class FragmentActivity : Activity
     {
         public FragmentManager SupportFragmentManager => new FragmentManager(this);
@@ -22,17 +20,7 @@ namespace Android.Support.V4.App
     public class Fragment : FragmentCore
     {
         public FragmentActivity Activity => (FragmentActivity)Host;
-        public virtual void OnCreate(Bundle savedInstanceState) { }
-        public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
-        public virtual void OnResume() { }
         public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
-        internal override void Attach(ViewGroup container)
-        {
-            OnCreate(null);
-            View = OnCreateView(LayoutInflater.From(Host), container, null);
-            if (container != null && View != null) container.AddView(View);
-            OnResume();
-        }
         internal override void Deliver(int requestCode, Intent data) => OnActivityResult(requestCode, (int)Result.Ok, data);
     }
 
