@@ -22,7 +22,10 @@ public static class Phone
         return home;
     }
 
-    public static Result Run(string home, params string[] commands)
+    public static Result Run(string home, params string[] commands) => Run(home, null, commands);
+
+    /// <summary>The same, with <paramref name="env"/> set for the device (e.g. an unreachable SERVER_URL).</summary>
+    public static Result Run(string home, IDictionary<string, string> env, params string[] commands)
     {
         var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "device.dll"))
         {
@@ -30,6 +33,7 @@ public static class Phone
         };
         start.Environment["HOME"] = home;
         start.Environment.Remove("SERVER_URL");
+        foreach (var v in env ?? new Dictionary<string, string>()) start.Environment[v.Key] = v.Value;
         using var p = Process.Start(start);
         var output = p.StandardOutput.ReadToEndAsync();
         var errors = p.StandardError.ReadToEndAsync();

@@ -68,6 +68,9 @@ namespace prilerel.activities
                 progress2 = FindViewById<ProgressBar>(Resource.Id.progress2);
                 progress2.Visibility = ViewStates.Gone;
 
+                refresh = FindViewById<SwipeRefreshLayout>(Resource.Id.temple_refresh);
+                refresh.Refresh += Refresh_Refresh;
+
                 image_temple = FindViewById<ImageView>(Resource.Id.temple_image);
 
                 niveau_intimite = FindViewById<TextView>(Resource.Id.temple_intimacy_level);
@@ -226,6 +229,7 @@ namespace prilerel.activities
                                     // up with both changes.
                                     f.crowned = false;
                                     new storage().update_temples(f);
+                                    follwoer_number.Text = f.follows.ToString();
 
 
 
@@ -289,6 +293,7 @@ namespace prilerel.activities
                     {
                         adapter.NotifyItemInserted(this.posts.Count - 1);
                     }
+                    refresh.Refreshing = false;
                 });
 
             });

@@ -94,7 +94,7 @@ namespace prilerel.fragments
         {
             try
             {
-                var pags = new storage().get_temples();
+                var pags = new storage().get_temples2();
                var a = false;
                 foreach (var i in pags)
                 {
@@ -106,7 +106,7 @@ namespace prilerel.fragments
                                 // does not match " 12" or "120".
                                 if (uu.id.ToString() == nn)
                                 {
-                                    pagess.Add(i);
+                                    pagess.Add(i.toFollower());
                                     a = true;
                                     // The inner loop stops after the first match, so a page that
                                     // lists the same id twice is added only once.
@@ -220,9 +220,9 @@ namespace prilerel.fragments
                     var n = new DownloadData().mypages();
                     if (n != null)
                     {
-                        // This replaces the list object, while the adapter still holds the one
-                        // created in OnCreateView.
-                        pagess = new List<followers>();
+                        // The list is emptied in place, because the adapter holds this same
+                        // instance since OnCreateView.
+                        pagess.Clear();
                         foreach (var i in n)
                         {
                             // An entry is skipped if its id is 999999 or it has no name.
