@@ -49,9 +49,8 @@ namespace prilerel {
                     string found_tag = "";
                     for (int x = 0; x < tag_uri.Length; x++) {
                         if (tag_uri[x] == ']') {
-                            // Substring(0) takes everything from the tag character to the end of
-                            // the text, not only up to the bracket.
-                            found_tag = tag_uri.Substring(0);
+                            // Takes the tag character up to and with the bracket, e.g. "@[bob]".
+                            found_tag = tag_uri.Substring(0, x + 1);
                             tag_end = x + 1;
                             break;
                         }

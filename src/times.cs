@@ -80,9 +80,8 @@ namespace prilerel
                     {
                         if (nameid.ElementAt(j) == ']')
                         {
-                            // This takes the whole remainder from the marker, not only up to the
-                            // bracket.
-                            names = nameid.Substring(0);
+                            // Takes the marker up to and with the bracket, e.g. "@[bob]".
+                            names = nameid.Substring(0, j + 1);
                             break;
                         }
                     }
@@ -131,7 +130,7 @@ namespace prilerel
 
 
                     // The second argument is a length, here the index of the first ']'. For names
-                    // "[bob] hi", init is 0 and end is 4, giving "[bob".
+                    // "@[bob]", init is 1 and end is 5, giving "[bob]".
                     string subtText = names.Substring(init, end);
 
 

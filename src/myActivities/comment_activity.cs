@@ -39,6 +39,7 @@ namespace prilerel.myActivities
         private Post mypost { get; set; }
         public CircleImageView post_author_image;
         private user u;
+        SwipeRefreshLayout refresh;
 
         public override void OnBackPressed()
         {
@@ -64,6 +65,8 @@ namespace prilerel.myActivities
             adapter = new comment_adapter(comments);
             comment_recycle.SetAdapter(adapter);
             comment_recycle.SetLayoutManager(new LinearLayoutManager(this));
+            refresh = FindViewById<SwipeRefreshLayout>(Resource.Id.comment_refresh);
+            refresh.Refresh += Refresh_Refresh;
             string data = Intent.GetStringExtra("post");
             mypost = JsonConvert.DeserializeObject<Post>(data);
             post_content.VerticalScrollBarEnabled = true;
@@ -158,7 +161,7 @@ namespace prilerel.myActivities
                     {
                         if (g[j] == ']')
                         {
-                            p = g.Substring(0);
+                            p = g.Substring(0, j + 1);
                             k = j + 1;
                             break;
                         }
@@ -272,6 +275,9 @@ namespace prilerel.myActivities
                 bool added = false;
                 if (comments_resite != null)
                 {
+                    // The list is made anew, so a refresh shows each comment once (the one sent
+                    // from here comes back with its server id).
+                    this.comments.Clear();
                     foreach (comment com in comments_resite)
                     {
                         if (com.id != "999999")
@@ -283,9 +289,10 @@ namespace prilerel.myActivities
 
                     this.RunOnUiThread(() =>
                     {
+                        refresh.Refreshing = false;
                         if (added)
                         {
-                            adapter.NotifyItemInserted(comments.Count - 1);
+                            adapter.NotifyDataSetChanged();
                         }
                     });
 
