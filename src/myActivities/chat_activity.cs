@@ -262,10 +262,9 @@ namespace prilerel.myActivities
 
                         if (chats.Count > 0)
                         {
-                            // Timestamp and time are copied from the oldest message in the list.
                             // The author and recipient passed here are replaced a few lines below.
                             var f = chats[0];
-                            c = new chat((int.Parse(contactID)), u.id, (f.timestamp), f.time, (m), f.user_author, f.recipient);
+                            c = new chat((int.Parse(contactID)), u.id, double.Parse(new DownloadData().getTimestamp()), DateTime.Now.ToShortDateString(), (m), f.user_author, f.recipient);
                         }
                         else
                         {
@@ -346,7 +345,7 @@ namespace prilerel.myActivities
                         if (chats.Count > 0)
                         {
                             var f = chats[0];
-                            c = new chat((int.Parse(contactID)), u.id, double.Parse(new DownloadData().getTimestamp()), DateTime.Now.ToShortDateString(), ("text"), f.user_author, f.recipient);
+                            c = new chat((int.Parse(contactID)), u.id, double.Parse(new DownloadData().getTimestamp()), DateTime.Now.ToShortDateString(), (m), f.user_author, f.recipient);
                         }
                         else
                         {
@@ -478,14 +477,14 @@ namespace prilerel.myActivities
                     var last = chats.OrderBy(x => x.id).FirstOrDefault();
                     var lastid = last.id;
                     List<chat> data = new DownloadData().get_messageOld(this.u.id.ToString(), lastid.ToString(), contactID);
-                    // Sorted newest first, then each is inserted at index 0, so the block ends up
-                    // oldest first at the top: ids 7, 5, 3 become 3, 5, 7 ahead of the existing
-                    // rows.
-                    data = data.OrderByDescending(x => x.id).ToList();
 
 
                     if (data != null)
                     {
+                        // Sorted newest first, then each is inserted at index 0, so the block ends up
+                        // oldest first at the top: ids 7, 5, 3 become 3, 5, 7 ahead of the existing
+                        // rows.
+                        data = data.OrderByDescending(x => x.id).ToList();
                         foreach (var element in data)
                         {
 
@@ -539,11 +538,10 @@ namespace prilerel.myActivities
                         if (chats.Where(vc => element.id == vc.id).FirstOrDefault() == null)
                         {
                             chats.Insert(0, element);
+                            adapter.NotifyItemInserted(0);
                         }
 
 
-
-                        adapter.NotifyItemInserted(chats.Count - 1);
 
                     }
 
