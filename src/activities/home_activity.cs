@@ -166,14 +166,23 @@ namespace prilerel.Activities
 
         private void Adapter_ItemClick(object sender, home_recycleAdapter.event_click_args e)
         {
+            post_click(this, posts, adapter, e);
+        }
+
+        /// <summary>
+        /// A tap on a post of home_recycleAdapter: crown_btn crowns it as the page screen does
+        /// (crowning while like_post runs), any other tap opens its comments.
+        /// </summary>
+        public static void post_click(Activity act, List<Post> posts, home_recycleAdapter adapter, home_recycleAdapter.event_click_args e)
+        {
             if (e.element == "crown_btn")
             {
                 posts[e.position].crowning = true;
                 adapter.NotifyItemChanged(e.position);
                 ThreadPool.QueueUserWorkItem(state =>
                 {
-                    var response = new DownloadData().like_post(u.id.ToString(), posts[e.position].post_id.ToString());
-                    RunOnUiThread(() =>
+                    var response = new DownloadData().like_post(new storage().getUser().id.ToString(), posts[e.position].post_id.ToString());
+                    act.RunOnUiThread(() =>
                     {
                         posts[e.position].crowning = false;
                         adapter.NotifyItemChanged(e.position);
@@ -182,9 +191,9 @@ namespace prilerel.Activities
             }
             else
             {
-                var intent = new Intent(this, typeof(comment_activity));
+                var intent = new Intent(act, typeof(comment_activity));
                 intent.PutExtra("post", JsonConvert.SerializeObject(posts[e.position]));
-                StartActivity(intent);
+                act.StartActivity(intent);
             }
         }
     }

@@ -1,23 +1,18 @@
 using System.Collections.Generic;
-using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
-using Android.Content;
 using Android.Graphics;
 using Android.OS;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Widget;
 using prilerel.adapters;
-using prilerel.myActivities;
 using prilerel.repository;
-using Newtonsoft.Json;
 
 namespace prilerel.Activities
 {
     /// <summary>
-    /// The signed-in user's name and the posts on their timeline; crown_btn crowns a post, any
-    /// other tap opens its comments.
+    /// The signed-in user's name and the posts on their timeline; taps go to home_activity.post_click.
     /// </summary>
     [Activity(Label = "profile_activity", Theme = "@style/Theme.DesignDemo")]
     public class profile_activity : AppCompatActivity
@@ -37,7 +32,7 @@ namespace prilerel.Activities
             Point size = new Point();
             WindowManager.DefaultDisplay.GetSize(size);
             adapter = new home_recycleAdapter(posts, this, size.X);
-            adapter.ItemClick += Adapter_ItemClick;
+            adapter.ItemClick += (s, e) => home_activity.post_click(this, posts, adapter, e);
             var list = FindViewById<RecyclerView>(Resource.Id.profile_posts);
             list.SetLayoutManager(new LinearLayoutManager(this));
             list.SetAdapter(adapter);
@@ -68,30 +63,6 @@ namespace prilerel.Activities
                     adapter.NotifyItemRangeInserted(0, mine.Count);
                 });
             });
-        }
-
-        private void Adapter_ItemClick(object sender, home_recycleAdapter.event_click_args e)
-        {
-            if (e.element == "crown_btn")
-            {
-                posts[e.position].crowning = true;
-                adapter.NotifyItemChanged(e.position);
-                ThreadPool.QueueUserWorkItem(state =>
-                {
-                    var response = new DownloadData().like_post(u.id.ToString(), posts[e.position].post_id.ToString());
-                    RunOnUiThread(() =>
-                    {
-                        posts[e.position].crowning = false;
-                        adapter.NotifyItemChanged(e.position);
-                    });
-                });
-            }
-            else
-            {
-                var intent = new Intent(this, typeof(comment_activity));
-                intent.PutExtra("post", JsonConvert.SerializeObject(posts[e.position]));
-                StartActivity(intent);
-            }
         }
     }
 }
