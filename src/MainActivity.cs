@@ -26,13 +26,9 @@ namespace prilerel
     public class MainActivity : AppCompatActivity
     {
         user u;
-        /// <summary>
-        /// This overload runs only for persistable activities. The usual OnCreate(Bundle) is not
-        /// overridden here.
-        /// </summary>
-        public override void OnCreate(Bundle bundle, PersistableBundle persistentState)
+        protected override void OnCreate(Bundle bundle)
         {
-            base.OnCreate(bundle, persistentState);
+            base.OnCreate(bundle);
             Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
         }
         /// <summary>

@@ -69,14 +69,14 @@ namespace prilerel
             }
         }
         /// <summary>
-        /// This uses plain Insert, so a second cookie row is added alongside the first, while
-        /// get_cookie only ever returns the first.
+        /// The stored cookie rows are replaced, so get_cookie returns the newest cookie.
         /// </summary>
         public string insert_cookies(cookies c)
         {
             try
             {
                 create_database();
+                connection.DeleteAll<cookies>();
                 connection.Insert(c);
                 connection.Close();
                 return "success";
@@ -265,6 +265,7 @@ namespace prilerel
             }
             catch (SQLiteException ex)
             {
+                connection.Close();
                 return ex.Message;
             }
         }

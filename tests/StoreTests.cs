@@ -53,8 +53,9 @@ public class StoreTests
         Assert.Equal("salut", Assert.Single(store.get_chats(2)).text);
 
         Assert.Equal("success", store.insert_cookies(new cookies { value = "s1" }));
+        // A new cookie replaces the stored one.
         store.insert_cookies(new cookies { value = "s2" });
-        Assert.Equal("s1", store.get_cookie().value);
+        Assert.Equal("s2", store.get_cookie().value);
 
         store.insertUser(new user { id = 1 });
         store.insert_contact(new contact("", 7, "Bruno", "", ""));
@@ -66,7 +67,7 @@ public class StoreTests
         Assert.Empty(store.get_temples());
         Assert.Empty(store.get_chats());
         Assert.Single(store.select_all_Post());
-        Assert.Equal("s1", store.get_cookie().value);
+        Assert.Equal("s2", store.get_cookie().value);
         Assert.Single(store.get_temples2());
     }
 }
