@@ -51,13 +51,29 @@ public class ChatTests
     }
 
     [Fact]
+    public void A_picked_contact_with_nothing_stored_gets_its_history_on_refresh()
+    {
+        var run = Phone.Run(Phone.NewHome(), Phone.SignIn().Concat(new[] {
+            "tap home_messages", "tap selectcontact", "refresh search_swip", "wait Bruno Petit", "tap follow_name 0",
+            "refresh refresh_layout_news", "wait Super, a samedi !",
+        }).ToArray());
+
+        Assert.Equal(0, run.Code);
+        var s = run.Screen;
+        Assert.True(s.IndexOf("Salut Bruno") < s.IndexOf("Super, a samedi !"));
+        Assert.DoesNotContain("refreshing", s);
+    }
+
+    [Fact]
     public void A_stored_conversation_gets_older_messages_above_it_and_pushed_ones_below()
     {
         var home = Conversation(2, "Bruno Petit", "Bonjour");
         var push = "{\"message\":\"Nouveau message\",\"title\":\"Bruno Petit\",\"payload\":"
             + "{\"id\":51,\"timeline_id\":2,\"contactID\":\"2\",\"text\":\"Tu es la ?\",\"time\":\"maintenant\",\"sent\":true}}";
+        var other = "{\"message\":\"Nouveau message\",\"title\":\"Zoe\",\"payload\":"
+            + "{\"id\":52,\"timeline_id\":9,\"contactID\":\"9\",\"text\":\"Autre conversation\",\"time\":\"maintenant\",\"sent\":true}}";
         var run = Phone.Run(home, "wait home_activity", "tap home_messages", "wait Salut Bruno",
-            "refresh refresh_layout_news", "push messaging " + push, "wait Tu es la ?");
+            "push messaging " + other, "refresh refresh_layout_news", "push messaging " + push, "wait Tu es la ?");
 
         Assert.Equal(0, run.Code);
         var s = run.Screen;
@@ -66,6 +82,7 @@ public class ChatTests
         var at = order.Select(t => s.IndexOf("\"" + t + "\"")).ToList();
         Assert.Equal(at.OrderBy(i => i), at);
         Assert.DoesNotContain(-1, at);
+        Assert.DoesNotContain("Autre conversation", s);
         // The refresh found nothing older and listed nothing twice.
         Assert.Equal(s.IndexOf("Salut Bruno"), s.LastIndexOf("Salut Bruno"));
         Assert.Equal(new[] { 1, 2, 3, 4, 5, 50 }, Phone.Store(home).get_chats().Select(c => c.id).OrderBy(i => i));

@@ -160,9 +160,8 @@ namespace prilerel.myActivities
 
                 this.Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
                 breceiver = new broadcast();
+                // OnResume, which follows, registers it.
                 breceiver.Received += Breceiver_Received;
-                IntentFilter filter = new IntentFilter("messaging");
-                RegisterReceiver(breceiver, filter);
 
             }
             catch (Exception mess)
@@ -194,6 +193,8 @@ namespace prilerel.myActivities
                 chat c = n.payload;
                 RunOnUiThread(() =>
                 {
+                    // A message of another conversation is not listed here.
+                    if (c.contactID != contactID) return;
                     chats.Add(c);
                     adapter.NotifyItemInserted(chats.Count - 1);
                 }
@@ -282,8 +283,8 @@ namespace prilerel.myActivities
                         message.Text = "";
                         message.ClearFocus();
                         chats.Add(c);
-                        // The reply handler updates the row by this position. It relies on no rows
-                        // being inserted ahead of this one before the server answers.
+                        // The reply handler updates this message's row wherever older rows have
+                        // moved it by then.
                         int LastItemPosition = chats.Count - 1;
                         adapter.NotifyItemInserted(chats.Count - 1);
                         chat_recycle.SmoothScrollToPosition(LastItemPosition);
@@ -299,19 +300,20 @@ namespace prilerel.myActivities
                                 try
                                 {
                                     // The reply must parse as an integer message id. Otherwise the
-                                    // empty catch leaves the row with sent false, and it is not
-                                    // stored locally.
+                                    // row stays with sent false, is not stored locally, and the
+                                    // reply is shown in a toast.
                                     var id = int.Parse(ss);
-                                    chats[LastItemPosition].id = id;
-                                    chats[LastItemPosition].sent = true;
-                                    adapter.NotifyItemChanged(LastItemPosition);
+                                    c.id = id;
+                                    c.sent = true;
+                                    adapter.NotifyItemChanged(chats.IndexOf(c));
                                     // A message is written to local storage only after the server
                                     // has returned its id.
                                     new storage().insert_chat(c);
                                     rs = ss;
                                 }
-                                catch (Exception)
+                                catch (Exception mess)
                                 {
+                                    Toast.MakeText(this, mess.Message + ss, ToastLength.Long).Show();
                                 }
                             });
                         });
@@ -386,9 +388,9 @@ namespace prilerel.myActivities
                                 try
                                 {
                                     var id = int.Parse(ss);
-                                    chats[LastItemPosition].id = id;
-                                    chats[LastItemPosition].sent = true;
-                                    adapter.NotifyItemChanged(LastItemPosition);
+                                    c.id = id;
+                                    c.sent = true;
+                                    adapter.NotifyItemChanged(chats.IndexOf(c));
                                     new storage().insert_chat(c);
                                     rs = ss;
                                     tobesent.Visibility = Android.Views.ViewStates.Gone;
@@ -437,7 +439,7 @@ namespace prilerel.myActivities
             string path_to_save = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), fileName); // create and find the location of the file
 
 
-            using (System.IO.FileStream stream = System.IO.File.Open(path_to_save, System.IO.FileMode.OpenOrCreate))
+            using (System.IO.FileStream stream = System.IO.File.Open(path_to_save, System.IO.FileMode.Create))
             {
                 // For PNG the quality argument of 80 has no effect, because PNG is lossless.
                 bitmapImage.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 80, stream);
@@ -465,20 +467,22 @@ namespace prilerel.myActivities
             bool added = false;
             int number = 0;
 
+            // The lowest id already in chats is the cursor sent to the server for older
+            // messages. With an empty list it is 0, and the server answers with the newest.
+            var last = chats.OrderBy(x => x.id).FirstOrDefault();
+            var lastid = last?.id ?? 0;
             Task.Factory.StartNew(() =>
             {
 
 
                 try
                 {
-                    // Needs at least one message already in chats: the lowest id is the cursor
-                    // sent to the server for older messages. With an empty list, last is null, the
-                    // next line throws into the empty catch, and nothing is requested.
-                    var last = chats.OrderBy(x => x.id).FirstOrDefault();
-                    var lastid = last.id;
                     List<chat> data = new DownloadData().get_messageOld(this.u.id.ToString(), lastid.ToString(), contactID);
 
 
+                    // The list and adapter are changed only on the UI thread.
+                    RunOnUiThread(() =>
+                    {
                     if (data != null)
                     {
                         // Sorted newest first, then each is inserted at index 0, so the block ends up
@@ -505,8 +509,6 @@ namespace prilerel.myActivities
 
                     }
 
-                    RunOnUiThread(() =>
-                    {
                         if (added)
                         {
                             // The count matches the rows inserted at the front, so the range
@@ -516,8 +518,13 @@ namespace prilerel.myActivities
                         refresh.Refreshing = false;
                     });
                 }
-                catch (Exception)
+                catch (Exception mess)
                 {
+                    RunOnUiThread(() =>
+                    {
+                        Toast.MakeText(this, mess.Message, ToastLength.Long).Show();
+                        refresh.Refreshing = false;
+                    });
                 }
 
             });
@@ -592,10 +599,11 @@ namespace prilerel.myActivities
                     String imagePath = null;
 
                     Android.Net.Uri uri = data.Data;
-                    image_path = GetPathToImage(uri);
 
                     try
                     {
+                        // A provider with no matching media row throws here, into the catch.
+                        image_path = GetPathToImage(uri);
                         tobesent.Visibility = Android.Views.ViewStates.Visible;
                       
                         // A width of 0 lets Picasso keep the aspect ratio at a height of 100.
