@@ -60,9 +60,9 @@ namespace prilerel
             else{
                 item.story_messages.Text =  stories[position].story_message;
             }
-			// Subtracts only the hour fields, ignoring the date and minutes. A story from 23:00
-			// viewed at 01:00 shows "-22 hour ago".
-			item.story_time.Text = (System.DateTime.Now.Hour - stories[position].story_date.Hour).ToString ()+" hour ago";
+			// Whole hours since the story's date and time. A story from 23:00 viewed at 01:00 the
+			// next day shows "2 hour ago".
+			item.story_time.Text = ((int)(System.DateTime.Now - stories[position].story_date).TotalHours).ToString ()+" hour ago";
 			item.story_title.Text = stories[position].story_title;
         }
 

@@ -112,13 +112,15 @@ public class HomeTests
         Assert.Contains("toast: echec de publication", run.Output);
         Assert.DoesNotContain("Publié", run.Output);
         Assert.Contains("publier: Button \"Publier\"", run.Screen);
+        // Nothing was posted, so the text stays to send again.
+        Assert.Contains("desc_pub: EditText \"Texte refuse\"", run.Screen);
     }
 
     [Fact]
     public void A_failed_load_of_more_shows_the_waiting_card_and_a_tap_on_it_retries()
     {
-        // The device reaches the server through a relay that fails the first request for the
-        // second page, as a dropped connection would.
+        // The device reaches the server through a relay that fails the first two requests for the
+        // second page, as a dropped connection would; a tap on the card's text retries too.
         var server = SocialServer.Start();
         var free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
@@ -126,7 +128,7 @@ public class HomeTests
         relay.Prefixes.Add("http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/");
         free.Stop();
         relay.Start();
-        int failures = 1;
+        int failures = 2;
         Task.Run(async () =>
         {
             using var http = new HttpClient();
@@ -146,7 +148,8 @@ public class HomeTests
         var home = Phone.NewHome();
         Phone.Store(home).insertUser(new prilerel.user { id = 1, name = "Alice Martin", email = "alice@example.com" });
         var env = new Dictionary<string, string> { ["SERVER_URL"] = relay.Prefixes.First() };
-        var s = Screens(Phone.Run(home, env, "wait home_feed[9]", "scroll home_feed", "wait Touchez pour reessayer", "screen", "tap home_feed 10", "wait Bonjour a tous"));
+        var s = Screens(Phone.Run(home, env, "wait home_feed[9]", "scroll home_feed", "wait Touchez pour reessayer", "screen",
+            "tap allert_text2 10", "wait Touchez pour reessayer", "tap home_feed 10", "wait Bonjour a tous"));
         relay.Close();
         var card = Row(s[^2], "home_feed", 10);
         Assert.Contains("allert_text1: TextView \"Echec du chargement\"", card);

@@ -72,6 +72,18 @@ public class PagesTests
     }
 
     [Fact]
+    public void A_publish_the_server_refuses_keeps_the_dialog_and_its_text()
+    {
+        // The stored password no longer signs in, so the upload goes with the old, unknown session.
+        var home = Phone.NewHome();
+        Phone.Store(home).insertUser(new user { id = 1, name = "Alice Martin", email = "alice@example.com", password = "ancien", cooki = "perime" });
+        var run = Phone.Run(home, OpenMyPage.Concat(new[] { "tap fab", "type desc_pub Concert vendredi", "tap publier", "wait echec de publication" }).ToArray());
+        Assert.Contains("dialog: publication_fragment_dialog", run.Screen);
+        Assert.Contains("desc_pub: EditText \"Concert vendredi\"", run.Screen);
+        Assert.DoesNotContain("Publié", run.Output);
+    }
+
+    [Fact]
     public void Unfollowing_from_my_pages_keeps_the_row_followed_when_the_reply_is_not_deleted()
     {
         // The page is uncrowned on its screen, so my pages' row still says followed and the server

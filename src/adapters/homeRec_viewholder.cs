@@ -114,9 +114,10 @@ namespace prilerel.adapters
             txt1 = v.FindViewById<TextView>(Resource.Id.allert_text1);
             txt2 = v.FindViewById<TextView>(Resource.Id.allert_text2);
             p1 = v.FindViewById<ProgressBar>(Resource.Id.bas_progress);
-            txt1.Clickable = true;
-            txt2.Clickable = true;
-            // The progress bar is set not to take taps, so they reach the row's own click handler.
+            txt1.Clickable = false;
+            txt2.Clickable = false;
+            // The texts and the progress bar are set not to take taps, so they reach the row's own
+            // click handler.
             p1.Clickable = false;
             v.Click += (object sender, EventArgs e) => { listener(Position); };
         }

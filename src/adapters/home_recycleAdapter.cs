@@ -39,7 +39,7 @@ namespace prilerel.adapters
 
         public Context context;
         /// <summary>
-        /// width stays 0 with this constructor.
+        /// width is the screen's width with this constructor, as Picasso cannot resize to 0 by 0.
         /// </summary>
         public home_recycleAdapter(List<Post> posts, home_activity act)
         {
@@ -47,6 +47,9 @@ namespace prilerel.adapters
             this.homeActivity = act;
             storage = new storage();
             this.act = act;
+            var size = new Android.Graphics.Point();
+            act.WindowManager.DefaultDisplay.GetSize(size);
+            this.width = size.X;
         }
         int width = 0;
         public home_recycleAdapter(List<Post> posts, home_activity act, int width)
@@ -78,6 +81,8 @@ namespace prilerel.adapters
 
         void OnClick(event_click_args args)
         {
+            // A crown tap asks for one flip of the post's crowned state, made by its next bind.
+            if (args.element == "crown_btn") posts[args.position].crown_request = true;
             if (ItemClick != null)
             {
                 ItemClick(this, args);
@@ -132,9 +137,9 @@ namespace prilerel.adapters
             }
             else
             {
-                // Only ids greater than 1 are filled in. Other non-placeholder ids (0, 1, other
-                // negatives) get a type 1 holder that is left as inflated or as last bound.
-                if (posts[position].post_id > 1)
+                // Every post id from 0 up is filled in. Other negative ids get a type 1 holder that
+                // is left as inflated or as last bound.
+                if (posts[position].post_id >= 0)
                 {
                     var viewholder = holder as homeRec_viewholder;
                     var post = posts[position];
@@ -155,7 +160,7 @@ namespace prilerel.adapters
                     var url = t[2];
                            
                     // URLs of 10 characters or fewer, including the empty one from a null author,
-                    // skip loading, so the image view keeps what it last showed.
+                    // skip loading and show the icon.
                     if (url.Length > 10)
                     {
                         
@@ -203,6 +208,10 @@ namespace prilerel.adapters
                         }
                         
                     }
+                    else
+                    {
+                        viewholder.post_author_image.SetImageResource(Resource.Drawable.icon);
+                    }
                     if (post.post_content == "")
                     {
                         viewholder.post_content.Visibility = ViewStates.Gone;
@@ -249,8 +258,7 @@ namespace prilerel.adapters
                             {
                                 try
                                 {
-                                    // A height of 0 keeps the aspect ratio at the given width. The
-                                    // width is 0 when the two-argument constructor was used.
+                                    // A height of 0 keeps the aspect ratio at the given width.
                                     Square.Picasso.Picasso.With(homeActivity).Load(post.media_id).Resize(width, 0).Into(viewholder.post_image);
                                 }
                                 catch (Exception)
@@ -369,15 +377,12 @@ namespace prilerel.adapters
                     var timee = new times();
                     viewholder.post_time.Text = timee.ago(post.post_time);
 
-                    // This branch has the final say on crown_progress, replacing what
-                    // crown_request set above. While crowning is true, every bind toggles crowned
-                    // and moves post_likes by one on the shared Post object.
-                    if (post.crowning)
+                    // The first bind after a crown tap, while crowning, toggles crowned and moves
+                    // post_likes by one on the shared Post object; later binds show them as they are.
+                    if (post.crowning && post.crown_request)
                     {
                         viewholder.crown_progress.Visibility = ViewStates.Visible;
-
-                        // Blocks the binding thread, normally the UI thread, for 500 ms.
-                        Thread.Sleep(500);
+                        post.crown_request = false;
                         post.crowned = !post.crowned;
                         if (post.crowned)
                         {
@@ -409,7 +414,7 @@ namespace prilerel.adapters
                     }
                     else
                     {
-                        viewholder.crown_progress.Visibility = ViewStates.Invisible;
+                        viewholder.crown_progress.Visibility = post.crowning || post.crown_request ? ViewStates.Visible : ViewStates.Invisible;
                     }
                     // context ends up as the owning activity, set on each full bind.
                     viewholder.contact_desc.Clickable = true;

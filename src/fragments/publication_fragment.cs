@@ -114,6 +114,7 @@ namespace prilerel.fragments
                 }
                 catch (Exception)
                 {
+                    Toast.MakeText(Activity, "echec de publication", ToastLength.Long).Show();
                 }
             };
 
@@ -162,49 +163,62 @@ namespace prilerel.fragments
 
 
                 user u = new storage().getUser();
-                // Split(',') on a null cooki throws before the request starts, and the click
-                // handler hides that exception.
-                var old_cokie = u.cooki.Split(',')[0];
+                // A missing cooki counts as empty; the old cookie is sent when the login gives none.
+                var old_cokie = (u.cooki ?? "").Split(',')[0];
                 var login_url = repository.DownloadData.server + "request.php?t=login";
                 var requeststring = "login_id=" + System.Uri.EscapeDataString(u.email ?? "") + "&login_password=" + System.Uri.EscapeDataString(u.password ?? "");
                 // The button is hidden while the upload runs so the same post cannot be sent
                 // twice; both result paths restore it.
                 progress.Visibility = ViewStates.Visible;
                 publier.Visibility = ViewStates.Gone;
+                // The activity is kept here, as the fragment loses it if the user leaves meanwhile.
+                var act = Activity;
                 ThreadPool.QueueUserWorkItem(v =>
                     {
-                        // A failed login returns an empty string, and that empty cookie is still
-                        // stored and sent with the upload.
-                        var cookie = get_cookies(requeststring, login_url);
+                        string response;
+                        try
+                        {
+                            // A failed login returns an empty string; the old cookie is then kept.
+                            var cookie = get_cookies(requeststring, login_url);
+                            if (cookie == "") cookie = old_cokie;
 
-                        u.cooki = cookie;
+                            u.cooki = cookie;
 
-                        new storage().update_user(u);
+                            new storage().update_user(u);
 
-                        // The post is made under the user's own id. image_path may be null when no
-                        // picture was chosen.
-                        var response = new DownloadData().uploadPost(u.id.ToString(), desc, image_path, cookie);
+                            // The post is made under the user's own id. image_path may be null when
+                            // no picture was chosen.
+                            response = new DownloadData().uploadPost(u.id.ToString(), desc, image_path, cookie);
+                        }
+                        catch (Exception e)
+                        {
+                            response = e.Message;
+                        }
                         Log.Debug("postUpload", response);
-                        Activity.RunOnUiThread(() =>
+                        act.RunOnUiThread(() =>
                         {
                             try
                             {
                                 // Anything other than JSON with status "200" counts as a failure,
-                                // including a reply that cannot be parsed.
+                                // including a reply that cannot be parsed. Only a post made clears
+                                // the text and the picture.
                                 var res = JsonConvert.DeserializeObject<DownloadData.result>(response);
-                                if (res.status == "200") Toast.MakeText(Activity, "Publié", ToastLength.Long).Show();
-                                else Toast.MakeText(Activity, "echec de publication", ToastLength.Long).Show();
+                                if (res.status == "200")
+                                {
+                                    Toast.MakeText(act, "Publié", ToastLength.Long).Show();
+                                    desc_pub.Text = "";
+                                    image_path = null;
+                                }
+                                else Toast.MakeText(act, "echec de publication", ToastLength.Long).Show();
                                 publier.Visibility = ViewStates.Visible;
                                 progress.Visibility = ViewStates.Gone;
                             }
                             catch (Exception e)
                             {
-                                Toast.MakeText(Activity, "echec de publication", ToastLength.Long).Show();
+                                Toast.MakeText(act, "echec de publication", ToastLength.Long).Show();
                                 publier.Visibility = ViewStates.Visible;
                                 progress.Visibility = ViewStates.Gone;
                             }
-                            // The text is cleared whether or not the post succeeded.
-                            desc_pub.Text = "";
                         });
 
                     });
@@ -238,10 +252,11 @@ namespace prilerel.fragments
 
                 //Prepairs the url POST for the webserver
                 byte[] bytes = System.Text.Encoding.ASCII.GetBytes(request_string);
-                request.GetRequestStream().Write(bytes, 0, bytes.Length);
+                using (var stream = request.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
 
                 //Sends the request and recives new cookies
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                response.Close();
 
                 //Iterate over the cookies
                 string cookie = "";
@@ -372,10 +387,10 @@ namespace prilerel.fragments
                     try
                     {
 
-                        // The preview is set from the URI before the path lookup, so it shows even
-                        // if the lookup throws.
-                        image_pub.SetImageURI(selectedImage);
+                        // The preview is set from the URI after the path lookup, so if the lookup
+                        // throws, the preview and image_path both keep the previous picture.
                         image_path = this.GetPathToImage(selectedImage);
+                        image_pub.SetImageURI(selectedImage);
                         Toast.MakeText(Activity,image_path,ToastLength.Long).Show();
                     }
                     catch (Exception e)

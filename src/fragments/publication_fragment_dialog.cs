@@ -44,16 +44,20 @@ namespace prilerel.fragments
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            page_id = Arguments.GetString("page_id");
         }
 
 
         /// <summary>
-        /// Android needs a parameterless constructor to re-create fragments. This one takes an
-        /// argument, so the dialog cannot be restored by the system.
+        /// Android re-creates fragments with the parameterless constructor and gives them back their
+        /// Arguments, so the page id is kept there.
         /// </summary>
+        public publication_fragment_dialog() { }
+
         public publication_fragment_dialog(string page_id)
         {
-            this.page_id = page_id;
+            Arguments = new Bundle();
+            Arguments.PutString("page_id", page_id);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -151,9 +155,9 @@ namespace prilerel.fragments
         public override void OnDismiss(IDialogInterface dialog)
         {
             base.OnDismiss(dialog);
-            // DialogClosed has no null check, so a listener must be attached before the dialog is
-            // dismissed. It reports "published" even when sending failed.
-            DialogClosed(this, "published");
+            // A re-created dialog has no listener. It reports "published" even when the user closed
+            // the dialog without publishing.
+            DialogClosed?.Invoke(this, "published");
         }
 
 
@@ -171,48 +175,61 @@ namespace prilerel.fragments
 
 
                 user u = new storage().getUser();
-                var old_cokie = u.cooki.Split(',')[0];
+                var old_cokie = (u.cooki ?? "").Split(',')[0];
                 var login_url = repository.DownloadData.server + "request.php?t=login";
                 var requeststring = "login_id=" + System.Uri.EscapeDataString(u.email ?? "") + "&login_password=" + System.Uri.EscapeDataString(u.password ?? "");
                 progress.Visibility = ViewStates.Visible;
                 publier.Visibility = ViewStates.Gone;
+                // The activity is kept here, as the dialog loses it once the user dismisses it.
+                var act = Activity;
 
                 ThreadPool.QueueUserWorkItem(v =>
                 {
-                    // A new fragment instance is created only to reuse get_cookies, which uses no
-                    // fragment state.
-                    var cookie = new publication_fragment().get_cookies(requeststring, login_url);
+                    string response;
+                    try
+                    {
+                        // A new fragment instance is created only to reuse get_cookies, which uses
+                        // no fragment state. A failed login gives "", and the old cookie is kept.
+                        var cookie = new publication_fragment().get_cookies(requeststring, login_url);
+                        if (cookie == "") cookie = old_cokie;
 
-                    u.cooki = cookie;
+                        u.cooki = cookie;
 
 
-                    new storage().update_user(u);
+                        new storage().update_user(u);
 
-                    // The post is made under the page's id, not the user's. desc_pub.Text is read
-                    // from a worker thread.
-                    var response = new DownloadData().uploadPost(page_id, desc_pub.Text, image_path, cookie);
+                        // The post is made under the page's id, not the user's. desc_pub.Text is
+                        // read from a worker thread.
+                        response = new DownloadData().uploadPost(page_id, desc_pub.Text, image_path, cookie);
+                    }
+                    catch (Exception e)
+                    {
+                        response = e.Message;
+                    }
                     Log.Debug("postUpload", response);
-                    this.Activity.RunOnUiThread(() =>
+                    act.RunOnUiThread(() =>
                     {
                         try
                         {
+                            // Only a post made clears the text and closes the dialog, which also
+                            // raises DialogClosed; after a failure the text stays to send again.
                             var res = JsonConvert.DeserializeObject<DownloadData.result>(response);
-                            if (res.status == "200") Toast.MakeText(Activity, "Publié", ToastLength.Long).Show();
-                            else Toast.MakeText(Activity, "echec de publication", ToastLength.Long).Show();
+                            if (res.status == "200")
+                            {
+                                Toast.MakeText(act, "Publié", ToastLength.Long).Show();
+                                desc_pub.Text = "";
+                                Dismiss();
+                            }
+                            else Toast.MakeText(act, "echec de publication", ToastLength.Long).Show();
                             publier.Visibility = ViewStates.Visible;
                             progress.Visibility = ViewStates.Gone;
                         }
                         catch (Exception e)
                         {
-                            Toast.MakeText(Activity, "echec de publication", ToastLength.Long).Show();
+                            Toast.MakeText(act, "echec de publication", ToastLength.Long).Show();
                             publier.Visibility = ViewStates.Visible;
                             progress.Visibility = ViewStates.Gone;
                         }
-
-                        desc_pub.Text = "";
-                        // The dialog closes after every attempt, successful or not, which also
-                        // raises DialogClosed.
-                        Dismiss();
                     });
 
                 });

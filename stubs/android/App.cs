@@ -19,7 +19,12 @@ namespace Android.Runtime
 
 namespace Android.OS
 {
-    public class Bundle { }
+    public class Bundle
+    {
+        readonly Dictionary<string, string> strings = new Dictionary<string, string>();
+        public void PutString(string key, string value) => strings[key] = value;
+        public string GetString(string key) => strings.TryGetValue(key, out var v) ? v : null;
+    }
     public class PersistableBundle { }
     public interface IBinder { }
 }
@@ -212,6 +217,7 @@ namespace Android.App
         internal Activity Host;
         internal Dialog ShownDialog;
         public View View { get; internal set; }
+        public Bundle Arguments { get; set; }
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public virtual void OnResume() { }
