@@ -29,8 +29,8 @@ namespace prilerel
             }
         }
         /// <summary>
-        /// Each row's id decides its layout: positive ids get a place card, -1 shows the spinner
-        /// and any other non-positive id shows the two text lines.
+        /// Each row's id decides its layout: ids from 0 up get a place card, -1 shows the spinner
+        /// and any other negative id shows the two text lines.
         /// </summary>
         public List<followers> followers_list { get; set; }
         prilerel.Activities.home_activity homeActivity;
@@ -98,9 +98,8 @@ namespace prilerel
         }
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
-            // An id of 0 falls into the else branch and is treated as a placeholder message row,
-            // not as a card.
-            if(followers_list[position].id>0)
+            // An id of 0 is a place like any other and gets a card, as GetItemViewType decides.
+            if(followers_list[position].id>=0)
             {
                 temple_viewholder view = holder as temple_viewholder;
                 // A null about raises an exception on Length, and the catch below leaves the
@@ -124,11 +123,15 @@ namespace prilerel
                 {
                     view.follower_description.Text = "";
                 }
-                // When name is null the text is not set, so a recycled view keeps the previous
-                // row's name.
+                // When name is null the text is cleared, so a recycled view does not keep the
+                // previous row's name.
                 if (followers_list[position].name!=null)
                 {
                     view.follower_name.Text= followers_list[position].name;
+                }
+                else
+                {
+                    view.follower_name.Text = "";
                 }
                 followers t = followers_list[position];
                 if(t.followed)
@@ -187,7 +190,7 @@ namespace prilerel
             }
             else
             {
-                // An id of -1 shows only the spinner. Any other non-positive id hides the spinner
+                // An id of -1 shows only the spinner. Any other negative id hides the spinner
                 // and shows both message lines.
                 if(followers_list[position].id==-1)
                 {

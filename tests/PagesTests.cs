@@ -27,6 +27,23 @@ public class PagesTests
     }
 
     [Fact]
+    public void My_pages_shows_a_stored_page_of_id_zero_and_a_refresh_drops_the_pages_no_longer_listed()
+    {
+        // Chloe administers no page on the server; her store still lists two, one of id 0.
+        var home = Phone.NewHome();
+        var store = Phone.Store(home);
+        store.insertUser(new user { id = 9, name = "Chloe", email = "chloe@example.com" });
+        store.insert_temple(new followers { id = 0, name = "Atelier", type = "page", admin_id = "9" }.toMyFollower());
+        store.insert_temple(new followers { id = 4, name = "Club de Lecture", type = "page", admin_id = "9" }.toMyFollower());
+        var run = Phone.Run(home, "tap home_pages", "screen", "refresh mySwipeRefresh");
+        Assert.Equal(0, run.Code);
+        Assert.Contains("follow_name: TextView \"Atelier\"", run.Output.Split("activity: ")[1]);
+        Assert.StartsWith("activity: temple_activity", run.Screen);
+        Assert.DoesNotContain("recyclePages[0]", run.Screen);
+        Assert.DoesNotContain("refreshing", run.Screen);
+    }
+
+    [Fact]
     public void The_page_screen_shows_its_posts_crowns_publishes_deletes_and_opens_comments()
     {
         var run = Phone.Run(Phone.NewHome(), Alice(OpenMyPage.Concat(new[] {
@@ -102,7 +119,7 @@ public class PagesTests
         var home = Phone.NewHome();
         var run = Phone.Run(home, As("bruno@example.com", "bruno123", "tap home_search", "refresh search_swip", "wait search_recycle[0]",
             "screen", "type search_text jazz", "wait Temple du Jazz", "tap follow_btn 0", "wait inserted",
-            "tap follow_name 0", "wait Jam session"));
+            "tap follow_name 0", "wait Jam session", "tap fab_crown", "wait already followed", "tap fab_crown", "wait already followed"));
         // The refresh lists the people Bruno follows or is followed by, not the pages.
         var search = run.Output.Split("activity: ")[1];
         Assert.Contains("follow_name: TextView \"Alice Martin\"", search);
@@ -111,6 +128,11 @@ public class PagesTests
         Assert.StartsWith("activity: temple_activity_detail", run.Screen);
         Assert.Contains("toolbar1: Toolbar \"Temple du Jazz\"", run.Screen);
         Assert.DoesNotContain("fab:", run.Screen);
+        // The page's row still says not followed, so crowning it is refused; the crown stays off and
+        // the second tap asks to follow again.
+        Assert.Equal(2, run.Output.Split("toast: already followed").Length - 1);
+        Assert.DoesNotContain("timeout:", run.Output);
+        Assert.Contains("img_crown: ImageButton src=@drawable/decrowned", run.Screen);
         var stored = Phone.Store(home).getFollowers();
         Assert.Contains(stored, f => f.id == 1 && f.name == "Alice Martin");
         Assert.Contains(stored, f => f.id == 3 && f.name == "Temple du Jazz" && f.type == "page");

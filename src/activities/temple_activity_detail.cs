@@ -109,23 +109,11 @@ namespace prilerel.activities
                     temple_posts_recycle.SetLayoutManager(new LinearLayoutManager(this));
                     adapter.ItemClick += Adapter_ItemClick;
 
-                    // Posts are downloaded off the UI thread; only the adapter notification runs
-                    // back on it, because views may only be touched from the UI thread.
+                    // Posts are downloaded off the UI thread; fromintennet adds them to the list and
+                    // announces them back on it, because views may only be touched from the UI thread.
                     Task.Factory.StartNew(() =>
                     {
-                        bool state = fromintennet();
-                        RunOnUiThread(() =>
-                        {
-                            if (state)
-                            {
-
-                                // Only the last position is announced even when several posts were
-                                // appended, so other newly added rows depend on the adapter
-                                // rebinding them later.
-                                adapter.NotifyItemInserted(this.posts.Count - 1);
-                            }
-                        });
-
+                        fromintennet();
                     });
 
                     temple_posts_recycle.NestedScrollingEnabled = false;
@@ -154,7 +142,7 @@ namespace prilerel.activities
                 fab_crown.Click += delegate
                 {
                     // The flag is flipped before the request, so it records the state the user
-                    // asked for and decides whether to follow or unfollow. It is not rolled back
+                    // asked for and decides whether to follow or unfollow. It is rolled back
                     // when the server refuses.
                     f.crowned = !f.crowned;
                     // The spinner replaces the crown icon while the request runs and is swapped
@@ -170,7 +158,8 @@ namespace prilerel.activities
                             var res = new DownloadData().follow(new storage().getUser().id.ToString(), f.id.ToString());
                             RunOnUiThread(() =>
                             {
-                                img_crown.SetImageResource(Resource.Drawable.crown);
+                                img_crown.SetImageResource(Resource.Drawable.decrowned);
+                                f.crowned = false;
                                 //check the follow
                                 if (res == "inserted")
                                 {
@@ -214,6 +203,7 @@ namespace prilerel.activities
                             RunOnUiThread(() =>
                             {
                                 img_crown.SetImageResource(Resource.Drawable.crown);
+                                f.crowned = true;
                                 //check the follow
                                 if (result.ToLower().Contains("del"))
                                 {
@@ -286,13 +276,9 @@ namespace prilerel.activities
         {
             Task.Factory.StartNew(() =>
             {
-                bool state = fromintennet();
+                fromintennet();
                 RunOnUiThread(() =>
                 {
-                    if (state)
-                    {
-                        adapter.NotifyItemInserted(this.posts.Count - 1);
-                    }
                     refresh.Refreshing = false;
                 });
 
@@ -316,15 +302,7 @@ namespace prilerel.activities
         {
             Task.Factory.StartNew(() =>
             {
-                bool state = fromintennet();
-                RunOnUiThread(() =>
-                {
-                    if (state)
-                    {
-                        adapter.NotifyItemInserted(this.posts.Count - 1);
-                    }
-                });
-
+                fromintennet();
             });
         }
 
@@ -334,19 +312,20 @@ namespace prilerel.activities
             {
                 // crowning marks the post as busy so the adapter can show it while the like
                 // request runs; it is cleared once the request returns, whatever the response.
-                this.posts[e.position].crowning = true;
+                var post = this.posts[e.position];
+                post.crowning = true;
                 adapter.NotifyItemChanged(e.position);
 
                 ThreadPool.QueueUserWorkItem(new WaitCallback(state =>
                 {
                     var me = new storage().getUser();
-                    // The post is looked up by position inside the background work, so this reads
-                    // whatever is at that position when the work runs.
-                    var response = new DownloadData().like_post(me.id.ToString(), this.posts[e.position].post_id.ToString());
+                    // The post is taken at the tap, so rows removed meanwhile do not change which
+                    // post is crowned; its row is looked up again when the answer comes.
+                    var response = new DownloadData().like_post(me.id.ToString(), post.post_id.ToString());
                     RunOnUiThread(() =>
                     {
-                        this.posts[e.position].crowning = false;
-                        adapter.NotifyItemChanged(e.position);
+                        post.crowning = false;
+                        adapter.NotifyItemChanged(this.posts.IndexOf(post));
                     });
                 }));
             }
@@ -355,14 +334,15 @@ namespace prilerel.activities
                 var alertdialog = new Android.Support.V7.App.AlertDialog.Builder(this);
                 // The delete dialog is offered only when the current user's id equals the post's
                 // timeline_id; for other posts this tap does nothing.
-                if (new storage().getUser().id.ToString() == this.posts[e.position].timeline_id)
+                var post = this.posts[e.position];
+                if (new storage().getUser().id.ToString() == post.timeline_id)
                 {
                     alertdialog.SetTitle("Supprimer ce post");
                     alertdialog.SetPositiveButton("Supprimer", (sendere, er) =>
                     {
                         ThreadPool.QueueUserWorkItem(new WaitCallback(state =>
                         {
-                            var response = new DownloadData().delete_post(this.posts[e.position].post_id.ToString());
+                            var response = new DownloadData().delete_post(post.post_id.ToString());
                             RunOnUiThread(() =>
                             {
                                 // Only the exact reply "200" removes the row; any other reply is
@@ -370,10 +350,10 @@ namespace prilerel.activities
                                 if (response == "200")
                                 {
                                     Toast.MakeText(this, "le post a été supprimer", ToastLength.Long).Show();
-                                    // The position is copied before the item is removed so the
-                                    // same index is passed to NotifyItemRemoved.
-                                    var pos = e.position;
-                                    this.posts.RemoveAt(e.position);
+                                    // The row is looked up when the answer comes, as rows above it
+                                    // may have been removed meanwhile.
+                                    var pos = this.posts.IndexOf(post);
+                                    this.posts.RemoveAt(pos);
                                     adapter.NotifyItemRemoved(pos);
                                 }
                                 else
@@ -398,15 +378,16 @@ namespace prilerel.activities
         }
 
         /// <summary>
-        /// Downloads the page's posts from offset 0 and appends the ones not seen yet. Returns true
-        /// only when at least one post was added. A null result adds nothing, and posts without
-        /// user_author are skipped.
+        /// Downloads the page's posts from offset 0 and appends the ones not seen yet, on the UI
+        /// thread, announcing the appended rows. Returns true only when at least one post was new.
+        /// A null result adds nothing, and posts without user_author are skipped.
         /// </summary>
         public bool fromintennet()
         {
             //fromInternet
             bool state = false;
             var data = new DownloadData().downloadPost(0, "mypost", f.id.ToString());
+            var fresh = new List<Post>();
             if (data != null)
                 foreach (var element in data)
                 {
@@ -419,11 +400,17 @@ namespace prilerel.activities
                             // The post text is passed through htag before it is stored, so the
                             // adapter receives processed content.
                             element.post_content = new times().htag(element.post_content);
-                            posts.Add(element);
+                            fresh.Add(element);
                             state = true;
                         }
                     }
                 }
+            RunOnUiThread(() =>
+            {
+                int start = posts.Count;
+                posts.AddRange(fresh.Where(p => posts.All(po => po.post_id != p.post_id)).ToList());
+                adapter.NotifyItemRangeInserted(start, posts.Count - start);
+            });
             return state;
         }
     }

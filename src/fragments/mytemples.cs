@@ -96,6 +96,7 @@ namespace prilerel.fragments
             {
                 var pags = new storage().get_temples2();
                var a = false;
+                int start = pagess.Count;
                 foreach (var i in pags)
                 {
                         if (i.type == "page")
@@ -119,9 +120,8 @@ namespace prilerel.fragments
 
                 if (a)
                 {
-                    // Only one insert at the last position is reported, even when several pages
-                    // were added.
-                    this.adapters.NotifyItemInserted(this.adapters.ItemCount - 1);
+                    // Every page added is reported as inserted.
+                    this.adapters.NotifyItemRangeInserted(start, this.adapters.ItemCount - start);
                 }
             }
             catch (Exception e)
@@ -142,15 +142,16 @@ namespace prilerel.fragments
 
                     // The followed flag picks the call: a followed page is unfollowed, any other
                     // page is followed.
-                    if (pagess[e.position].followed)
+                    var page = pagess[e.position];
+                    if (page.followed)
                     {
 
                         ThreadPool.QueueUserWorkItem(v =>
                         {
 
-                            // The list is read by index on a worker thread, so it relies on pagess
-                            // and e.position still pointing at the same page when this runs.
-                            var res = new DownloadData().unfollow(uu.id.ToString(), pagess[e.position].id.ToString());
+                            // The page is taken at the tap, so a refresh meanwhile does not change
+                            // which page is unfollowed; its row is looked up again for the answer.
+                            var res = new DownloadData().unfollow(uu.id.ToString(), page.id.ToString());
 
                             Activity.RunOnUiThread(() =>
                             {
@@ -159,8 +160,8 @@ namespace prilerel.fragments
                                 // toast.
                                 if (res == "deleted")
                                 {
-                                    pagess[e.position].followed = false;
-                                    adapters.NotifyItemChanged(e.position);
+                                    page.followed = false;
+                                    adapters.NotifyItemChanged(pagess.IndexOf(page));
                                 }
                                 Toast.MakeText(Activity, res, ToastLength.Long).Show();
                             });
@@ -173,15 +174,15 @@ namespace prilerel.fragments
 
                         ThreadPool.QueueUserWorkItem(v =>
                         {
-                            var res = new DownloadData().follow(uu.id.ToString(), pagess[e.position].id.ToString());
+                            var res = new DownloadData().follow(uu.id.ToString(), page.id.ToString());
                             Activity.RunOnUiThread(() =>
                             {
                                 // The follow result is shown only through the row. A reply other
                                 // than "inserted" leaves the row unchanged with no message.
                                 if (res == "inserted")
                                 {
-                                    pagess[e.position].followed = true;
-                                    adapters.NotifyItemChanged(e.position);
+                                    page.followed = true;
+                                    adapters.NotifyItemChanged(pagess.IndexOf(page));
                                 }
                             });
 
@@ -202,6 +203,7 @@ namespace prilerel.fragments
             }
             catch (Exception h)
             {
+                Toast.MakeText(Activity, h.Message, ToastLength.Long).Show();
             }
         }
 
@@ -211,7 +213,6 @@ namespace prilerel.fragments
         /// </summary>
         private void get_pages()
         {
-            bool added = false;
 
             Task.Factory.StartNew(() =>
             {
@@ -220,42 +221,42 @@ namespace prilerel.fragments
                     var n = new DownloadData().mypages();
                     if (n != null)
                     {
-                        // The list is emptied in place, because the adapter holds this same
-                        // instance since OnCreateView.
-                        pagess.Clear();
+                        var fresh = new List<followers>();
                         foreach (var i in n)
                         {
                             // An entry is skipped if its id is 999999 or it has no name.
                             if (i.id != 999999 && i.name != null && i.name.Length > 0)
                             {
                                 
-                                var ss = pagess.Where(e => e.id == i.id).FirstOrDefault();
+                                var ss = fresh.Where(e => e.id == i.id).FirstOrDefault();
                                 if (ss == null)
                                 {
 
 
                                    
-                                    pagess.Add(i);
+                                    fresh.Add(i);
                                     // Each new page is saved locally, so the next from_database
                                     // call can list it without the network.
                                     new storage().insert_temple(i.toMyFollower());
-                                    added = true;
                                 }
                             }
                         }
 
 
-                        // This runs only when mypages returned a list, so a null result leaves the
-                        // refresh spinner turning.
+                        // The list is refilled in place on the UI thread, because the adapter holds
+                        // this same instance since OnCreateView and reads it there.
                         Activity.RunOnUiThread(() =>
                         {
-                            if (added)
-                            {
-                                this.adapters.NotifyItemInserted(this.adapters.ItemCount - 1);
-                            }
-                            // The spinner is cleared on both the success path and the error path.
+                            pagess.Clear();
+                            pagess.AddRange(fresh);
+                            this.adapters.NotifyDataSetChanged();
+                            // The spinner is cleared on the success, null and error paths.
                             refreshs.Refreshing = false;
                         });
+                    }
+                    else
+                    {
+                        Activity.RunOnUiThread(() => refreshs.Refreshing = false);
                     }
                 }
                 catch (Exception e)

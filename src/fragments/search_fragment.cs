@@ -59,7 +59,8 @@ namespace prilerel.fragments
             Task.Run(() =>
             {
                 u = new storage().getUser();
-                Activity.RunOnUiThread(() => { Toast.MakeText(Activity, u.name, ToastLength.Long).Show(); });
+                if (u != null)
+                    Activity.RunOnUiThread(() => { Toast.MakeText(Activity, u.name, ToastLength.Long).Show(); });
             });
         }
 
@@ -280,7 +281,6 @@ namespace prilerel.fragments
         /// </summary>
         void fromInternet()
         {
-            bool added = false;
             Task.Factory.StartNew(() =>
             {
                 try
@@ -291,30 +291,24 @@ namespace prilerel.fragments
                     var friends = new DownloadData().get_followers(u.id.ToString());
                     if (friends != null)
                     {
+                        // The list is changed on the UI thread, where the adapter reads it, and each
+                        // added item is reported at its own index.
+                        Activity.RunOnUiThread(() => {
                         foreach (followers element in friends)
                         {
-                            // The list is changed on a worker thread while the UI thread may be
-                            // reading it through the adapter.
                             if (element.id != 999999 && follower.Where(e => e.id == element.id).FirstOrDefault() == null && (element.type != "page"))
                             {
                                 follower.Add(element);
                                     new storage().insert_follower(element);
-                                    added = true;
-                            // A UI callback is queued for each added item. Since added never goes
-                            // back to false, every callback reports the newest last index.
-                            Activity.RunOnUiThread(() => {if (added)
-                                    {
                                         main_adapter.NotifyItemInserted(follower.Count - 1);
-                                    }
-                                    refresh.Refreshing = false; });
-                            
                                 }
                             }
+                        });
                 }
                 }
                 } catch (Exception e)
             {
-                    Activity.RunOnUiThread(() => { });
+                    Activity.RunOnUiThread(() => { Toast.MakeText(Activity, e.Message, ToastLength.Long).Show(); });
             }
                 // This always runs, even after an exception, so the refresh spinner is sure to
                 // stop.
