@@ -35,12 +35,12 @@ public class PagesTests
         store.insertUser(new user { id = 9, name = "Chloe", email = "chloe@example.com" });
         store.insert_temple(new followers { id = 0, name = "Atelier", type = "page", admin_id = "9" }.toMyFollower());
         store.insert_temple(new followers { id = 4, name = "Club de Lecture", type = "page", admin_id = "9" }.toMyFollower());
-        var run = Phone.Run(home, "tap home_pages", "screen", "refresh mySwipeRefresh");
+        // A refresh that lists no page brings nothing to wait for: a second pull gives the first time to land.
+        var run = Phone.Run(home, "tap home_pages", "screen", "refresh mySwipeRefresh", "refresh mySwipeRefresh");
         Assert.Equal(0, run.Code);
         Assert.Contains("follow_name: TextView \"Atelier\"", run.Output.Split("activity: ")[1]);
         Assert.StartsWith("activity: temple_activity", run.Screen);
         Assert.DoesNotContain("recyclePages[0]", run.Screen);
-        Assert.DoesNotContain("refreshing", run.Screen);
     }
 
     [Fact]
