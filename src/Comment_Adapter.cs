@@ -30,8 +30,8 @@ namespace prilerel {
         }
         /// <summary>
         /// Builds the comment text with @ or # tags replaced by a name from the web service and
-        /// coloured. It runs synchronously inside binding, with one blocking download per tag
-        /// character.
+        /// coloured. It runs on a worker, with one blocking download per tag character, and sets
+        /// the text on the UI thread.
         /// </summary>
         public void htag(string text, TextView textview) {
 
@@ -40,6 +40,7 @@ namespace prilerel {
             //replace the tag
             text = Android.Text.Html.FromHtml(text).ToString();
             SpannableString ss = new SpannableString(string.Empty);
+            List<int[]> spans = new List<int[]>();
             int hashtagStartIndex = 0;
             for (int i = 0; i < text.Length; i++) {
                 int tag_end = 0;
@@ -48,6 +49,8 @@ namespace prilerel {
                     string tag_uri = text.Substring(i);
                     string found_tag = "";
                     for (int x = 0; x < tag_uri.Length; x++) {
+                        // A tag character before the bracket starts another tag.
+                        if (x > 0 && (tag_uri[x] == '@' || tag_uri[x] == '#')) break;
                         if (tag_uri[x] == ']') {
                             // Takes the tag character up to and with the bracket, e.g. "@[bob]".
                             found_tag = tag_uri.Substring(0, x + 1);
@@ -81,31 +84,32 @@ namespace prilerel {
                         }
                     }
 
-                    // The second argument is a length, measured from the start of found_tag, not
-                    // an end index.
-                    string tag_name_to_replace = found_tag.Substring(substr_length2, substr_length1);
+                    // From the last '[' to the end of found_tag, which ends at the first ']'.
+                    string tag_name_to_replace = found_tag.Substring(substr_length2);
                     // An empty match leaves the text unchanged and this tag is not coloured.
                     if (tag_name_to_replace != string.Empty) {
                         string messagetag = text.Replace(tag_name_to_replace, tag_name);
 
                         if (text[i] == '#') {
-                            // Uses the first occurrence in the whole text, so with several tags of
-                            // one kind the colour starts at the first one.
-                            hashtagStartIndex = text.IndexOf('#');
+                            hashtagStartIndex = text.IndexOf('#', i);
                         }
                         else {
-                            hashtagStartIndex = text.IndexOf('@');
+                            hashtagStartIndex = text.IndexOf('@', i);
                         }
 
-                        tag_end = text.IndexOf(tag_name[tag_name.Length - 1]);
+                        // The name stands where the '[' stood; tag_end is one past its end.
+                        tag_end = i + substr_length2 + tag_name.Length + 1;
                         is_hastag = true;
-                        // Each tag found rebuilds ss from the original text, so only the last
-                        // tag's replacement and colour survive.
+                        // The scan goes on in the replaced text, and each tag's colour is set
+                        // again on the rebuilt ss.
+                        text = messagetag;
                         ss = new SpannableString(messagetag);
+                        spans.Add(new int[] { hashtagStartIndex, tag_end - 1 });
                         // Out-of-range span indexes are swallowed here, leaving the text
                         // uncoloured rather than failing the bind.
                         try {
-                            ss.SetSpan(new ForegroundColorSpan(Color.Rgb(40, 163, 163)), hashtagStartIndex, tag_end - 1, SpanTypes.ExclusiveExclusive);
+                            foreach (int[] span in spans)
+                                ss.SetSpan(new ForegroundColorSpan(Color.Rgb(40, 163, 163)), span[0], span[1], SpanTypes.ExclusiveExclusive);
                         }
                         catch (System.Exception) {
 
@@ -117,18 +121,19 @@ namespace prilerel {
             if (!is_hastag) {
                 ss = new SpannableString(text);
             }
-            textview.SetText(ss, TextView.BufferType.Spannable);
+            TextView view = textview;
+            ((Android.App.Activity)context).RunOnUiThread(() => view.SetText(ss, TextView.BufferType.Spannable));
             textview = null;
             text = "";
         }
 
         /// <summary>
-        /// Runs htag on every bind, so scrolling triggers its network lookups again.
+        /// Runs htag on a worker on every bind, so scrolling triggers its network lookups again.
         /// </summary>
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position) {
             var viewHolder = holder as comment_viewholder;
             var post = posts[position];
-            htag(post.comment_content, viewHolder.comment_content);
+            System.Threading.Tasks.Task.Run(() => htag(post.comment_content, viewHolder.comment_content));
             // Converts the stored time into relative wording through times.ago.
             viewHolder.comment_time.Text = new times().ago(post.comment_time);
             viewHolder.comment_author.Text = post.comment_author;

@@ -78,6 +78,8 @@ namespace prilerel
                     //let's go to ']'
                     for (int j = 0; j < nameid.Length; j++)
                     {
+                        // A marker before the bracket starts another marker.
+                        if (j > 0 && (nameid.ElementAt(j) == '@' || nameid.ElementAt(j) == '#')) break;
                         if (nameid.ElementAt(j) == ']')
                         {
                             // Takes the marker up to and with the bracket, e.g. "@[bob]".
@@ -129,13 +131,13 @@ namespace prilerel
                     }
 
 
-                    // The second argument is a length, here the index of the first ']'. For names
-                    // "@[bob]", init is 1 and end is 5, giving "[bob]".
-                    string subtText = names.Substring(init, end);
+                    // From the last '[' to the end of names, which ends at the first ']'. For names
+                    // "@[bob]", init is 1, giving "[bob]".
+                    string subtText = names.Substring(init);
 
 
-                    // With no ']' after the marker, names is empty, so subtText is empty and the
-                    // text is left unchanged.
+                    // With no ']' after the marker before the next one, names is empty, so subtText
+                    // is empty and the text is left unchanged.
                     if (subtText != string.Empty)
                     {
                         // Every occurrence of subtText in the whole text is replaced, not only the
@@ -148,8 +150,8 @@ namespace prilerel
                         if (text.ElementAt(i) == '#') { text.IndexOf('#'); }
                         else { text.IndexOf('@'); }
 
-                        // An empty server response makes this throw ArgumentOutOfRangeException.
-                        text.IndexOf(idOrTag.ElementAt(idOrTag.Length - 1));
+                        // An empty server response gives '\0' here, not found.
+                        text.IndexOf(idOrTag.LastOrDefault());
 
                         text = replaceText;
                     }

@@ -56,6 +56,18 @@ public class HomeTests
     }
 
     [Fact]
+    public void Tags_after_a_plain_hashtag_several_tags_and_an_empty_tag_show_in_the_feed_and_comments()
+    {
+        var s = Screens(Run(Phone.NewHome(), "wait home_feed[9]", "type desc_pub Ce soir #jazz avec @[bruno] et @[]", "tap publier", "wait Publié",
+            "refresh home_refresh", "wait Ce soir", "screen", "tap item_ho_content 7", "wait comment_recycler[0]",
+            "type comment_text Samedi #jazz avec @[bruno] et @[alice]", "tap comment_send", "wait inserted",
+            "type comment_text Rendez-vous @[] demain", "tap comment_send", "wait inserted"));
+        Assert.Contains("item_ho_content: TextView \"Ce soir #jazz avec @Bruno Petit et @\"", Row(s[^2], "home_feed", 0));
+        Assert.Contains("comment_txt: TextView \"Samedi #jazz avec @Bruno Petit et @Alice Martin\"", Row(s[^1], "comment_recycler", 1));
+        Assert.Contains("comment_txt: TextView \"Rendez-vous @ demain\"", Row(s[^1], "comment_recycler", 2));
+    }
+
+    [Fact]
     public void Publishing_text_with_a_picked_picture_shows_the_post_with_it_after_refresh()
     {
         var png = Path.Combine(Phone.NewHome(), "photo.png");

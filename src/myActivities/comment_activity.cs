@@ -63,6 +63,7 @@ namespace prilerel.myActivities
             post_image = FindViewById<ImageView>(Resource.Id.post_image);
             comment_recycle = FindViewById<RecyclerView>(Resource.Id.comment_recycler);
             adapter = new comment_adapter(comments);
+            adapter.context = this;
             comment_recycle.SetAdapter(adapter);
             comment_recycle.SetLayoutManager(new LinearLayoutManager(this));
             refresh = FindViewById<SwipeRefreshLayout>(Resource.Id.comment_refresh);
@@ -78,10 +79,10 @@ namespace prilerel.myActivities
                 {
                     post_content.Visibility = ViewStates.Gone;
                 }
-                htag(mypost.post_content, post_content);
+                Task.Run(() => htag(mypost.post_content, post_content));
                 if (mypost.crowned) {
                     crown_btn.Text = "Decouronner";
-                    crowned_status.Visibility = ViewStates.Gone;
+                    crowned_status.Visibility = ViewStates.Visible;
                 }
                 else
                 {
@@ -100,8 +101,8 @@ namespace prilerel.myActivities
                     post_image.Visibility=ViewStates.Gone;
   
                 }
+                initialise(mypost.post_id);
             }
-            initialise(mypost.post_id);
             comment_text = FindViewById<EditText>(Resource.Id.comment_text);
             send_comment = FindViewById<ImageView>(Resource.Id.comment_send);
             send_comment.Click += Send_comment_Click;
@@ -149,6 +150,7 @@ namespace prilerel.myActivities
             var match = false;
             text = Html.FromHtml(text).ToString();
             SpannableString ss = new SpannableString(string.Empty);
+            var spans = new List<int[]>();
             for (int i = 0; i < text.Length; i++)
             {
                 int k = 0;
@@ -159,6 +161,8 @@ namespace prilerel.myActivities
                     string p = "";
                     for (int j = 0; j < g.Length; j++)
                     {
+                        // A tag character before the bracket starts another tag.
+                        if (j > 0 && (g[j] == '@' || g[j] == '#')) break;
                         if (g[j] == ']')
                         {
                             p = g.Substring(0, j + 1);
@@ -201,27 +205,34 @@ namespace prilerel.myActivities
                     }
 
 
-                    var my = p.Substring(l, c);
+                    // From the last '[' to the end of p, which ends at the first ']'.
+                    var my = p.Substring(l);
 
                     if (my != string.Empty)
                     {
                         var user_state = text.Replace(my, value);
                         if (text[i] == '#')
                         {
-                            u = text.IndexOf('#');
+                            u = text.IndexOf('#', i);
                         }
                         else
                         {
-                            u = text.IndexOf('@');
+                            u = text.IndexOf('@', i);
                         }
-                        k = text.IndexOf(value[value.Length - 1]);
+                        // The name stands where the '[' stood; k is one past its end.
+                        k = i + l + value.Length + 1;
 
                         match = true;
+                        // The scan goes on in the replaced text, and each tag's colour is set
+                        // again on the rebuilt ss.
+                        text = user_state;
                         ss = new SpannableString(user_state);
+                        spans.Add(new int[] { u, k - 1 });
 
                         try
                         {
-                            ss.SetSpan(new Android.Text.Style.ForegroundColorSpan(Android.Graphics.Color.Rgb(40, 163, 163)), u, k - 1, 0);
+                            foreach (int[] span in spans)
+                                ss.SetSpan(new Android.Text.Style.ForegroundColorSpan(Android.Graphics.Color.Rgb(40, 163, 163)), span[0], span[1], 0);
                         }
                         catch (Exception e) { }
                     }
@@ -231,7 +242,8 @@ namespace prilerel.myActivities
             {
                 ss = new SpannableString(text);
             }
-            textview.SetText(ss, TextView.BufferType.Spannable);
+            var view = textview;
+            RunOnUiThread(() => view.SetText(ss, TextView.BufferType.Spannable));
             textview = null;
             text = "";
             return;
@@ -275,20 +287,21 @@ namespace prilerel.myActivities
                 bool added = false;
                 if (comments_resite != null)
                 {
-                    // The list is made anew, so a refresh shows each comment once (the one sent
-                    // from here comes back with its server id).
-                    this.comments.Clear();
-                    foreach (comment com in comments_resite)
-                    {
-                        if (com.id != "999999")
-                        {
-                            this.comments.Add(com);
-                            added = true;
-                        }
-                    }
-
                     this.RunOnUiThread(() =>
                     {
+                        // The list is made anew on the UI thread, so a refresh shows each comment
+                        // once (the one sent from here comes back with its server id). Rows
+                        // cleared are notified as rows added are.
+                        added = this.comments.Count > 0;
+                        this.comments.Clear();
+                        foreach (comment com in comments_resite)
+                        {
+                            if (com.id != "999999")
+                            {
+                                this.comments.Add(com);
+                                added = true;
+                            }
+                        }
                         refresh.Refreshing = false;
                         if (added)
                         {
