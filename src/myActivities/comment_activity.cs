@@ -120,8 +120,10 @@ namespace prilerel.myActivities
                         if (result == "crowned" || result == "uncrowned") {
                             if (result == "crowned") {
                                 crown_btn.Text = "Decouronner";
+                                crowned_status.Visibility = ViewStates.Visible;
                             } else {
                                 crown_btn.Text = "Couronner";
+                                crowned_status.Visibility = ViewStates.Gone;
                             }
                         }
                     });
