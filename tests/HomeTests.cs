@@ -41,7 +41,7 @@ public class HomeTests
     [Fact]
     public void Comments_show_with_their_tags_and_a_sent_comment_stays_once_after_refresh()
     {
-        var run = Run(Phone.NewHome(), "wait home_feed[9]", "tap item_ho_content 6", "wait comment_recycler[0]", "screen",
+        var run = Run(Phone.NewHome(), "wait home_feed[9]", "tap item_ho_content 6", "wait J'y serai #jazz", "screen",
             "type comment_text Viens avec @[bruno] samedi", "tap comment_send", "wait inserted", "refresh comment_refresh");
         var s = Screens(run);
         Assert.StartsWith("comment_activity", s[^2]);
@@ -61,7 +61,7 @@ public class HomeTests
         var s = Screens(Run(Phone.NewHome(), "wait home_feed[9]", "type desc_pub Ce soir #jazz avec @[bruno] et @[]", "tap publier", "wait Publié",
             "refresh home_refresh", "wait Ce soir", "screen", "tap item_ho_content 7", "wait comment_recycler[0]",
             "type comment_text Samedi #jazz avec @[bruno] et @[alice]", "tap comment_send", "wait inserted",
-            "type comment_text Rendez-vous @[] demain", "tap comment_send", "wait inserted"));
+            "type comment_text Rendez-vous @[] demain", "tap comment_send", "wait inserted", "wait @Alice Martin", "wait Rendez-vous @ demain"));
         Assert.Contains("item_ho_content: TextView \"Ce soir #jazz avec @Bruno Petit et @\"", Row(s[^2], "home_feed", 0));
         Assert.Contains("comment_txt: TextView \"Samedi #jazz avec @Bruno Petit et @Alice Martin\"", Row(s[^1], "comment_recycler", 1));
         Assert.Contains("comment_txt: TextView \"Rendez-vous @ demain\"", Row(s[^1], "comment_recycler", 2));

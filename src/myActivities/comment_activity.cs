@@ -79,6 +79,8 @@ namespace prilerel.myActivities
                 {
                     post_content.Visibility = ViewStates.Gone;
                 }
+                // The text shows at once; htag looks its tags up on a worker.
+                post_content.Text = mypost.post_content;
                 Task.Run(() => htag(mypost.post_content, post_content));
                 if (mypost.crowned) {
                     crown_btn.Text = "Decouronner";
