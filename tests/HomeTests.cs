@@ -41,7 +41,7 @@ public class HomeTests
     [Fact]
     public void Comments_show_with_their_tags_and_a_sent_comment_stays_once_after_refresh()
     {
-        var run = Run(Phone.NewHome(), "wait home_feed[9]", "tap item_ho_content 6", "wait comment_recycler[0]", "screen",
+        var run = Run(Phone.NewHome(), "wait home_feed[9]", "tap item_ho_content 6", "wait J'y serai #jazz", "screen",
             "type comment_text Viens avec @[bruno] samedi", "tap comment_send", "wait inserted", "refresh comment_refresh");
         var s = Screens(run);
         Assert.StartsWith("comment_activity", s[^2]);
@@ -53,6 +53,18 @@ public class HomeTests
         Assert.Contains("comment_txt: TextView \"Viens avec @Bruno Petit samedi\"", sent);
         Assert.DoesNotContain("comment_recycler[2]", s[^1]);
         Assert.DoesNotContain("refreshing", s[^1]);
+    }
+
+    [Fact]
+    public void Tags_after_a_plain_hashtag_several_tags_and_an_empty_tag_show_in_the_feed_and_comments()
+    {
+        var s = Screens(Run(Phone.NewHome(), "wait home_feed[9]", "type desc_pub Ce soir #jazz avec @[bruno] et @[]", "tap publier", "wait Publié",
+            "refresh home_refresh", "wait Ce soir", "screen", "tap item_ho_content 7", "wait comment_recycler[0]",
+            "type comment_text Samedi #jazz avec @[bruno] et @[alice]", "tap comment_send", "wait inserted",
+            "type comment_text Rendez-vous @[] demain", "tap comment_send", "wait inserted", "wait @Alice Martin", "wait Rendez-vous @ demain"));
+        Assert.Contains("item_ho_content: TextView \"Ce soir #jazz avec @Bruno Petit et @\"", Row(s[^2], "home_feed", 0));
+        Assert.Contains("comment_txt: TextView \"Samedi #jazz avec @Bruno Petit et @Alice Martin\"", Row(s[^1], "comment_recycler", 1));
+        Assert.Contains("comment_txt: TextView \"Rendez-vous @ demain\"", Row(s[^1], "comment_recycler", 2));
     }
 
     [Fact]
