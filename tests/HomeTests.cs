@@ -86,7 +86,7 @@ public class HomeTests
     public void Profile_shows_the_users_own_posts_crowns_and_opens_comments()
     {
         var s = Screens(Run(Phone.NewHome(), "wait home_feed[0]", "tap home_profile", "wait profile_posts[3]", "tap item_ho_crown 0", "screen",
-            "tap item_ho_content 1", "wait comment_recycler[0]"));
+            "tap item_ho_content 1", "wait Elle est superbe !"));
         var profile = s[^2];
         Assert.StartsWith("profile_activity", profile);
         Assert.Contains("profile_name: TextView \"Alice Martin\"", profile);
@@ -105,8 +105,11 @@ public class HomeTests
     [Fact]
     public void Crowning_twice_restores_the_count_on_the_row_and_on_the_server()
     {
-        var s = Screens(Run(Phone.NewHome(), "wait home_feed[3]", "tap item_ho_crown 3", "screen", "tap home_profile", "wait profile_posts[3]", "screen", "back",
-            "tap item_ho_crown 3", "screen", "tap home_profile", "wait profile_posts[3]"));
+        // The crown request runs on a worker, so the profile is opened twice: the second load
+        // comes after the server has the crown.
+        var profile = new[] { "tap home_profile", "wait profile_posts[3]", "back", "tap home_profile", "wait profile_posts[3]" };
+        var s = Screens(Run(Phone.NewHome(), new[] { "wait home_feed[3]", "tap item_ho_crown 3", "screen" }.Concat(profile)
+            .Concat(new[] { "screen", "back", "tap item_ho_crown 3", "screen" }).Concat(profile).ToArray()));
         Assert.Contains("item_ho_crown: TextView \"Decouronner ( 2 )\"", Row(s[^4], "home_feed", 3));
         Assert.Contains("item_ho_crown: TextView \"Decouronner ( 2 )\"", Row(s[^3], "profile_posts", 1));
         Assert.Contains("item_ho_crown: TextView \"Couronner ( 1 )\"", Row(s[^2], "home_feed", 3));
